@@ -735,10 +735,9 @@ namespace PushAndPullSwitching
             }
 
             int totalGroups = oplayers.Count;
-            if (totalGroups > 0)
+            // A currentIndex of -1 (active window in no group) moves nothing, as in the other paths.
+            if (totalGroups > 0 && currentIndex > -1)
             {
-                // A currentIndex of -1 (active window in no group) would fail here, since this
-                // path does not check the lower bound.
                 ArrayList cstartup = (ArrayList)oplayers[currentIndex];
                 int size = cstartup.Count;
                 // Compared with the previous sum rather than the delta sign, so one event with
@@ -837,8 +836,8 @@ namespace PushAndPullSwitching
                     pg.SwitchGroup(currentIndex, (currentIndex - 1 + totalGroups) % totalGroups, ref oplayers);
 
                 }
-                // Updated only when groups exist, so a wheel turn over an empty list is still
-                // measured against the older sum.
+                // Updated only when groups exist and hold the active window, so a wheel turn over
+                // an empty list is still measured against the older sum.
                 lastwheelstate = numberrotatedwheel;
             }
 

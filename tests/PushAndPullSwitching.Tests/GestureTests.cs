@@ -148,6 +148,20 @@ namespace PushAndPullSwitching.Tests
         }
 
         [Fact]
+        public void AltShiftWheelLeavesTheDesktopWhenTheActiveWindowIsNotInTheTopCluster()
+        {
+            // 1 and 2 are the top cluster; the active window 3 lies in the other one.
+            using (Start("1 0 0 400 300", "2 100 100 400 300", "3 800 600 200 200", "4 850 650 200 200"))
+            {
+                Desktop.Empty.SetActiveWindows((IntPtr)3);
+                Keys("keydown", LAlt, LShift);
+                StubCommand("wheel 120");
+                Assert.Equal(new[] { 1, 2, 3, 4 }, ZOrder());
+                Keys("keyup", LShift, LAlt);
+            }
+        }
+
+        [Fact]
         public void ReleasingCtrlOrAltActivatesTheFirstWindowOfTheTopGroup()
         {
             using (Start("1 0 0 400 300", "2 100 100 400 300", "3 800 0 200 200"))
