@@ -59,7 +59,7 @@ namespace PushAndPullSwitching.Tests
             return window == null ? 0 : (int)window.Handle;
         }
 
-        internal static int[] ZOrder()
+        private static int[] ZOrder()
         {
             Desktop desktop = Desktop.DesktopWindows;
             return Enumerable.Range(0, desktop.Count).Select(i => (int)desktop[i].Handle).ToArray();
