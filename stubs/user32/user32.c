@@ -4,7 +4,8 @@
  * in z-order and a foreground window, answers the calls that Common.User32 declares from it, and
  * is driven by commands, one a line, from standard input or StubCommand:
  *   window HANDLE LEFT TOP WIDTH HEIGHT TITLE   adds a window below all others
- *   activate HANDLE                             makes it foreground and on top, tells the shell hook
+ *   activate HANDLE                             makes it foreground and on top, tells the shell hook;
+ *                                               0 leaves no foreground window
  *   keydown VK / keyup VK                       calls the low-level keyboard hook
  *   wheel DELTA                                 calls the low-level mouse hook
  *   reset                                       forgets all windows
@@ -199,6 +200,8 @@ void StubCommand(const char *line)
         if (count++ == 0)
             foreground = a;
     } else if (sscanf(line, "activate %li", &a) == 1) {
+        if (a == 0)
+            foreground = 0;
         SetForegroundWindow(a);
         if (shell_window)
             post_message(shell_window, RegisterWindowMessage("SHELLHOOK"), HSHELL_WINDOWACTIVATED, a);
