@@ -858,7 +858,7 @@ namespace PushAndPullSwitching
                 Window currentAcWin = (Window)cstartup[0];
                 Desktop mdesktop = Desktop.DesktopWindows;
 
-                if (mdesktop != null && currentAcWin != null && mdesktop.Count > 0 && mdesktop.ForegroundWindow.Handle != currentAcWin.Handle)
+                if (mdesktop != null && currentAcWin != null && mdesktop.Count > 0 && (mdesktop.ForegroundWindow == null || mdesktop.ForegroundWindow.Handle != currentAcWin.Handle))
                 {
                     // -1 lets any process set the foreground window, so the following
                     // SetForegroundWindow is not refused.

@@ -176,6 +176,12 @@ namespace PushAndPullSwitching.Tests
                 Keys("keyup", LAlt);
                 Assert.Equal(1, (int)Desktop.DesktopWindows.ForegroundWindow.Handle);
                 Assert.Equal(1, ActiveWindow());
+
+                // With no foreground window at all, the release still activates it.
+                Keys("keydown", LControl, Up);
+                StubCommand("activate 0");
+                Keys("keyup", LControl);
+                Assert.Equal(2, (int)Desktop.DesktopWindows.ForegroundWindow.Handle);
             }
         }
     }
