@@ -205,7 +205,8 @@ namespace PushAndPullSwitching
         /// </summary>
         private void KeyBoardLL_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            // Cleared on every key down so a wheel turn after Alt is released is ignored.
+            // Cleared on every key down, and isaltpress on Alt release, so a wheel turn after Alt
+            // is released is ignored.
             isaltshiftpress = false;
             isaltpress = false;
             //restacking use ctrl+shift+up, ctrl+shift+down; push-and-pull use ctrl+up,ctrl+down
@@ -306,10 +307,11 @@ namespace PushAndPullSwitching
                     ReleasePushAndPull(ref PushAndPullGroup);
                 }
             }
-            // Releasing Alt ends both wheel gestures and resets the wheel tally so the next
-            // gesture starts from 0.
+            // Releasing Alt ends both wheel gestures, so a later wheel turn is ignored, and resets
+            // the wheel tally so the next gesture starts from 0.
             if (e.KeyCode == Keys.LMenu || e.KeyCode == System.Windows.Forms.Keys.RMenu)
             {
+                isaltpress = false;
                 rotateddnumber = 0;
                 lastwheelstate = 0;
                 altrestackingtime = 0;

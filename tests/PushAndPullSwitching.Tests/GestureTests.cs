@@ -132,6 +132,9 @@ namespace PushAndPullSwitching.Tests
                 StubCommand("wheel -120");
                 Assert.Equal(new[] { 1, 3, 2 }, ZOrder());
                 Keys("keyup", LAlt);
+                // Once Alt is released the wheel scrolls and moves no window.
+                StubCommand("wheel 120");
+                Assert.Equal(new[] { 1, 3, 2 }, ZOrder());
             }
         }
 
