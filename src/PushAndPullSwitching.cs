@@ -336,10 +336,10 @@ namespace PushAndPullSwitching
             // One notch is reported as a delta of 120, so this gives whole notches, e.g. 240 gives
             // 2 and -120 gives -1; partial deltas below 120 truncate to 0.
             wheelnumber = e.Delta / 120;
-            // The sum grows even without Alt held; it is reset only on Alt release.
-            rotateddnumber = rotateddnumber + wheelnumber;
             if (isaltpress)
             {
+                // The sum grows only while Alt is held; it is reset on Alt release.
+                rotateddnumber = rotateddnumber + wheelnumber;
                 //Restacking
                 if (isaltshiftpress)
                 {

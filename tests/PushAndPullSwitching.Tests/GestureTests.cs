@@ -120,6 +120,8 @@ namespace PushAndPullSwitching.Tests
         {
             using (Start("1 0 0 400 300", "2 100 100 400 300", "3 800 0 200 200"))
             {
+                // Scrolling before Alt is pressed does not count toward the gesture.
+                StubCommand("wheel -120");
                 Keys("keydown", LAlt);
                 StubCommand("wheel 120");
                 Assert.Equal(new[] { 2, 1, 3 }, ZOrder());
