@@ -779,9 +779,10 @@ namespace PushAndPullSwitching
                             }
                         }
                     }
-                    // The modulo makes the last group swap with group 0, e.g. with 3 groups index
-                    // 2 swaps with 0.
-                    pg.SwitchGroup(currentIndex, (currentIndex + 1) % totalGroups, ref oplayers);
+                    // The group moves one place down; the modulo takes the last group to the top,
+                    // e.g. with 3 groups index 2 goes to 0 and the other two move down one place.
+                    oplayers.RemoveAt(currentIndex);
+                    oplayers.Insert((currentIndex + 1) % totalGroups, cstartup);
 
                 }
                 else if (numberrotatedwheel < lastwheelstate)
@@ -834,8 +835,9 @@ namespace PushAndPullSwitching
                         }
                     }
                     // Adding totalGroups keeps the index non-negative, e.g. with 3 groups index 0
-                    // swaps with 2.
-                    pg.SwitchGroup(currentIndex, (currentIndex - 1 + totalGroups) % totalGroups, ref oplayers);
+                    // goes to 2, below the other two.
+                    oplayers.RemoveAt(currentIndex);
+                    oplayers.Insert((currentIndex - 1 + totalGroups) % totalGroups, cstartup);
 
                 }
                 // Updated only when groups exist and hold the active window, so a wheel turn over

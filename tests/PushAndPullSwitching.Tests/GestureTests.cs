@@ -138,6 +138,21 @@ namespace PushAndPullSwitching.Tests
                 StubCommand("wheel 120");
                 Assert.Equal(new[] { 1, 3, 2 }, ZOrder());
             }
+            // Three groups: after a wrap the next step still moves the group past one group.
+            using (Start("1 0 0 400 300", "2 100 100 400 300", "3 200 200 400 300"))
+            {
+                Keys("keydown", LAlt);
+                StubCommand("wheel -120");
+                Assert.Equal(new[] { 2, 3, 1 }, ZOrder());
+                StubCommand("wheel -120");
+                Assert.Equal(new[] { 2, 1, 3 }, ZOrder());
+                StubCommand("wheel 120");
+                StubCommand("wheel 120");
+                Assert.Equal(new[] { 1, 2, 3 }, ZOrder());
+                StubCommand("wheel 120");
+                Assert.Equal(new[] { 2, 1, 3 }, ZOrder());
+                Keys("keyup", LAlt);
+            }
         }
 
         [Fact]
