@@ -307,20 +307,21 @@ namespace PushAndPullSwitching
                     ReleasePushAndPull(ref PushAndPullGroup);
                 }
             }
-            // Releasing Alt ends both wheel gestures, so a later wheel turn is ignored, and resets
-            // the wheel tally so the next gesture starts from 0.
+            // Releasing Alt ends both wheel gestures, so a later wheel turn is ignored, resets the
+            // wheel tally so the next gesture starts from 0, and releases the list that the wheel
+            // takes while Alt is held, the Alt+Shift one after Shift was pressed.
             if (e.KeyCode == Keys.LMenu || e.KeyCode == System.Windows.Forms.Keys.RMenu)
             {
                 isaltpress = false;
                 rotateddnumber = 0;
                 lastwheelstate = 0;
                 altrestackingtime = 0;
-                if (PPMWRestacking.Count > 0)
+                if (isaltshiftpress && PPMWRestacking.Count > 0)
                 {
                     ReleasePushAndPull(ref PPMWRestacking);
                 }
                 altpushandpulltime = 0;
-                if (PPMWPushAndPull.Count > 0)
+                if (!isaltshiftpress && PPMWPushAndPull.Count > 0)
                 {
                     ReleasePushAndPull(ref PPMWPushAndPull);
                 }

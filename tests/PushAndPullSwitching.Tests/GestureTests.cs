@@ -164,6 +164,8 @@ namespace PushAndPullSwitching.Tests
                 StubCommand("wheel 120");
                 Assert.Equal(new[] { 2, 1, 3, 4 }, ZOrder());
                 Keys("keyup", LShift, LAlt);
+                // The release activates the new top window, not the top of the Alt list, 1.
+                Assert.Equal(2, (int)Desktop.DesktopWindows.ForegroundWindow.Handle);
             }
         }
 
