@@ -292,20 +292,21 @@ namespace PushAndPullSwitching
         /// </summary>
         private void KeyBoardLL_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            // Releasing Ctrl ends both Ctrl gestures: counters go back to 0 so the next gesture
-            // divides again, and the top group's first window is activated.
+            // Releasing Ctrl ends both Ctrl gestures: the top group's first window of each list
+            // that an Up divided since Ctrl went down is activated, so another Ctrl shortcut
+            // activates nothing, and counters go back to 0 so the next gesture divides again.
             if (e.KeyCode == Keys.RControlKey || e.KeyCode == Keys.LControlKey)
             {
-                restackingtime = 0;
-                if (Restacking.Count > 0)
+                if (restackingtime > 0 && Restacking.Count > 0)
                 {
                     ReleasePushAndPull(ref Restacking);
                 }
-                pushandpulltime = 0;
-                if (PushAndPullGroup.Count > 0)
+                restackingtime = 0;
+                if (pushandpulltime > 0 && PushAndPullGroup.Count > 0)
                 {
                     ReleasePushAndPull(ref PushAndPullGroup);
                 }
+                pushandpulltime = 0;
             }
             // Releasing Alt ends both wheel gestures, so a later wheel turn is ignored, resets the
             // wheel tally so the next gesture starts from 0, and releases the list that the wheel

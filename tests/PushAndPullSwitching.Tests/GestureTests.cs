@@ -21,7 +21,7 @@ namespace PushAndPullSwitching.Tests
         [DllImport("user32.dll")]
         private static extern void StubCommand(string line);
 
-        private const int LControl = 0xA2, LShift = 0xA0, LAlt = 0xA4, Up = 0x26, Down = 0x28;
+        private const int LControl = 0xA2, LShift = 0xA0, LAlt = 0xA4, Up = 0x26, Down = 0x28, C = 0x43;
 
         /// <summary>
         /// A new desktop of windows "HANDLE LEFT TOP WIDTH HEIGHT", the first one active, and a
@@ -204,6 +204,12 @@ namespace PushAndPullSwitching.Tests
                 StubCommand("activate 0");
                 Keys("keyup", LControl);
                 Assert.Equal(2, (int)Desktop.DesktopWindows.ForegroundWindow.Handle);
+
+                // A later Ctrl shortcut, Ctrl+C, in another window leaves that window active.
+                StubCommand("activate 3");
+                Keys("keydown", LControl, C);
+                Keys("keyup", C, LControl);
+                Assert.Equal(3, (int)Desktop.DesktopWindows.ForegroundWindow.Handle);
             }
         }
     }
