@@ -863,8 +863,9 @@ namespace PushAndPullSwitching
                 cstartup = (ArrayList)oplayers[0];
                 Window currentAcWin = (Window)cstartup[0];
                 Desktop mdesktop = Desktop.DesktopWindows;
+                Window foregroundWin = mdesktop.ForegroundWindow;
 
-                if (mdesktop != null && currentAcWin != null && mdesktop.Count > 0 && (mdesktop.ForegroundWindow == null || mdesktop.ForegroundWindow.Handle != currentAcWin.Handle))
+                if (mdesktop != null && currentAcWin != null && mdesktop.Count > 0 && (foregroundWin == null || foregroundWin.Handle != currentAcWin.Handle))
                 {
                     // -1 lets any process set the foreground window, so the following
                     // SetForegroundWindow is not refused.
