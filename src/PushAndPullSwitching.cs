@@ -55,9 +55,9 @@ namespace PushAndPullSwitching
         /// Running sum of wheel notches since Alt went down; compared with lastwheelstate to tell
         /// direction. Reset to 0 on Alt release.
         /// </summary>
-        private int rotateddnumber;
+        private int rotatednumber;
         /// <summary>
-        /// Value of rotateddnumber after the last wheel step; a larger new sum means push, a
+        /// Value of rotatednumber after the last wheel step; a larger new sum means push, a
         /// smaller one means pull, equal does nothing.
         /// </summary>
         private int lastwheelstate;
@@ -314,7 +314,7 @@ namespace PushAndPullSwitching
             if (e.KeyCode == Keys.LMenu || e.KeyCode == System.Windows.Forms.Keys.RMenu)
             {
                 isaltpress = false;
-                rotateddnumber = 0;
+                rotatednumber = 0;
                 lastwheelstate = 0;
                 altrestackingtime = 0;
                 if (isaltshiftpress && PPMWRestacking.Count > 0)
@@ -341,16 +341,16 @@ namespace PushAndPullSwitching
             if (isaltpress)
             {
                 // The sum grows only while Alt is held; it is reset on Alt release.
-                rotateddnumber = rotateddnumber + wheelnumber;
+                rotatednumber = rotatednumber + wheelnumber;
                 //Restacking
                 if (isaltshiftpress)
                 {
-                    MouseWheelPushAndPull(ref PPMWRestacking, rotateddnumber);
+                    MouseWheelPushAndPull(ref PPMWRestacking, rotatednumber);
                 }
                 //push and pull
                 else
                 {
-                    MouseWheelPushAndPull(ref PPMWPushAndPull, rotateddnumber);
+                    MouseWheelPushAndPull(ref PPMWPushAndPull, rotatednumber);
                 }
 
             }
@@ -375,15 +375,15 @@ namespace PushAndPullSwitching
             {
                 resGroups.Clear();
                 Cluster pc = new Cluster();
-                ArrayList switchWindoges = new ArrayList();
-                // switchWindoges gets one list of windows per screen; the foreground window's list
+                ArrayList screenWindows = new ArrayList();
+                // screenWindows gets one list of windows per screen; the foreground window's list
                 // is picked next.
-                pc.DivideWindowsByScreen(Screen.AllScreens, ref switchWindoges);
-                int index = wg.GetDefinitionActiveWindowGroupIndex(desktopwindows.ForegroundWindow.Handle, switchWindoges);
+                pc.DivideWindowsByScreen(Screen.AllScreens, ref screenWindows);
+                int index = wg.GetDefinitionActiveWindowGroupIndex(desktopwindows.ForegroundWindow.Handle, screenWindows);
 
-                if (index >= 0 && index < switchWindoges.Count)
+                if (index >= 0 && index < screenWindows.Count)
                 {
-                    ArrayList lastestGroup = (ArrayList)switchWindoges[index];
+                    ArrayList lastestGroup = (ArrayList)screenWindows[index];
                     wg.DivideGroups(desktopwindows.ForegroundWindow, lastestGroup, resGroups, overlappingratio);
                 }
             }
@@ -519,9 +519,9 @@ namespace PushAndPullSwitching
                 {
                     // Going below the group two places up leaves the window above the group
                     // directly above it, which is the swap this step makes.
-                    ArrayList lastlyartup = (ArrayList)oplayers[currentIndex - 2];
-                    int lsize = lastlyartup.Count;
-                    Window lastStack = (Window)lastlyartup[lsize - 1];
+                    ArrayList lastStackGroup = (ArrayList)oplayers[currentIndex - 2];
+                    int lsize = lastStackGroup.Count;
+                    Window lastStack = (Window)lastStackGroup[lsize - 1];
                     Window csreposition = (Window)cstartup[0];
                     User32.SetWindowPos(csreposition.Handle, lastStack.Handle, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
                 }
@@ -635,9 +635,9 @@ namespace PushAndPullSwitching
                     }
                     else
                     {
-                        ArrayList lastlyartup = (ArrayList)opGroup[currentIndex - 2];
-                        int lsize = lastlyartup.Count;
-                        lastStack = (Window)lastlyartup[lsize - 1];
+                        ArrayList lastStackGroup = (ArrayList)opGroup[currentIndex - 2];
+                        int lsize = lastStackGroup.Count;
+                        lastStack = (Window)lastStackGroup[lsize - 1];
                         csreposition = (Window)cstartup[0];
                         User32.SetWindowPos(csreposition.Handle, lastStack.Handle, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
                         for (var j = 1; j < size0; j++)
@@ -792,11 +792,11 @@ namespace PushAndPullSwitching
                     // Pulling from index 0 wraps: it goes below the last group's last window.
                     if (currentIndex == 0)
                     {
-                        ArrayList lastlyartup = (ArrayList)oplayers[totalGroups - 1];
-                        int lsize = lastlyartup.Count;
+                        ArrayList lastStackGroup = (ArrayList)oplayers[totalGroups - 1];
+                        int lsize = lastStackGroup.Count;
 
                         Window lastStack, csreposition;
-                        lastStack = (Window)lastlyartup[lsize - 1];
+                        lastStack = (Window)lastStackGroup[lsize - 1];
                         csreposition = (Window)cstartup[0];
                         User32.SetWindowPos(csreposition.Handle, lastStack.Handle, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
                         for (var j = 1; j < size; j++)
