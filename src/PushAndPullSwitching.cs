@@ -403,9 +403,7 @@ namespace PushAndPullSwitching
             int silNumber = res.Count;
             if (silNumber > 0)
             {
-                ArrayList siClGroup = new ArrayList();
-
-                siClGroup = (ArrayList)res[0];
+                ArrayList siClGroup = (ArrayList)res[0];
                 if (siClGroup.Count > 1)
                 {
                     // The first window of the cluster is taken as the latest active one and
@@ -453,8 +451,7 @@ namespace PushAndPullSwitching
                 // and the walk starts at index 0.
                 if (oplayers.Count > 0)
                 {
-                    ArrayList sta = new ArrayList();
-                    sta = (ArrayList)oplayers[0];
+                    ArrayList sta = (ArrayList)oplayers[0];
                     mdesktop.SetActiveWindows(((Window)(sta[0])).Handle);
                 }
                 currentIndex = 0;
@@ -497,8 +494,7 @@ namespace PushAndPullSwitching
             {
                 if (oplayers.Count > 0)
                 {
-                    ArrayList sta = new ArrayList();
-                    sta = (ArrayList)oplayers[0];
+                    ArrayList sta = (ArrayList)oplayers[0];
                     mdesktop.SetActiveWindows(((Window)(sta[0])).Handle);
                 }
                 currentIndex = 0;
@@ -548,8 +544,7 @@ namespace PushAndPullSwitching
                 {
                     if (opGroup.Count > 0)
                     {
-                        ArrayList sta = new ArrayList();
-                        sta = (ArrayList)opGroup[0];
+                        ArrayList sta = (ArrayList)opGroup[0];
                         mdesktop.SetActiveWindows(((Window)(sta[0])).Handle);
                     }
                     currentIndex = 0;
@@ -603,8 +598,7 @@ namespace PushAndPullSwitching
                 {
                     if (opGroup.Count > 0)
                     {
-                        ArrayList sta = new ArrayList();
-                        sta = (ArrayList)opGroup[0];
+                        ArrayList sta = (ArrayList)opGroup[0];
                         mdesktop.SetActiveWindows(((Window)(sta[0])).Handle);
                     }
                     currentIndex = 0;
@@ -675,8 +669,7 @@ namespace PushAndPullSwitching
                 {
                     if (opGroup.Count > 0)
                     {
-                        ArrayList sta = new ArrayList();
-                        sta = (ArrayList)opGroup[0];
+                        ArrayList sta = (ArrayList)opGroup[0];
                         mdesktop.SetActiveWindows(((Window)(sta[0])).Handle);
                     }
                     currentIndex = 0;
@@ -731,8 +724,7 @@ namespace PushAndPullSwitching
             {
                 if (oplayers.Count > 0)
                 {
-                    ArrayList sta = new ArrayList();
-                    sta = (ArrayList)oplayers[0];
+                    ArrayList sta = (ArrayList)oplayers[0];
                     mdesktop.SetActiveWindows(((Window)(sta[0])).Handle);
                 }
                 currentIndex = 0;
@@ -859,8 +851,7 @@ namespace PushAndPullSwitching
         {
             if (oplayers.Count > 0)
             {
-                ArrayList cstartup = new ArrayList();
-                cstartup = (ArrayList)oplayers[0];
+                ArrayList cstartup = (ArrayList)oplayers[0];
                 Window currentAcWin = (Window)cstartup[0];
                 Desktop mdesktop = Desktop.DesktopWindows;
                 Window foregroundWin = mdesktop.ForegroundWindow;
