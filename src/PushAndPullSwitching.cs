@@ -505,11 +505,11 @@ namespace PushAndPullSwitching
             if (totalGroups > 0 && currentIndex > 0 && currentIndex <= oplayers.Count - 1)
             {
                 ArrayList cstartup = (ArrayList)oplayers[currentIndex];
-                if ((currentIndex == 1))
+                if (currentIndex == 1)
                 {
                     Window csreposition = (Window)cstartup[0];
                     // Insert-after handle 0 puts the window at the top of the z-order.
-                    User32.SetWindowPos(csreposition.Handle, (IntPtr)0, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpDefault);
+                    User32.SetWindowPos(csreposition.Handle, IntPtr.Zero, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpDefault);
                 }
                 else
                 {
@@ -611,12 +611,12 @@ namespace PushAndPullSwitching
                     int size0 = cstartup.Count;
 
                     Window csreposition, lastStack;
-                    if ((currentIndex == 1))
+                    if (currentIndex == 1)
                     {
                         csreposition = (Window)cstartup[0];
                         // Index 1 moves to the very top, since there is no group above index 0 to
                         // go below.
-                        User32.SetWindowPos(csreposition.Handle, (IntPtr)0, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpDefault);
+                        User32.SetWindowPos(csreposition.Handle, IntPtr.Zero, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpDefault);
                         if (size0 > 1)
                         {
                             for (var j = 1; j < size0; j++)
@@ -682,7 +682,7 @@ namespace PushAndPullSwitching
                     for (var j = size - 1; j >= 0; j--)
                     {
                         Window csreposition = (Window)cstartup[j];
-                        User32.SetWindowPos(csreposition.Handle, (IntPtr)(0), csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
+                        User32.SetWindowPos(csreposition.Handle, IntPtr.Zero, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
                     }
                     if (currentIndex > 0)
                     {
@@ -692,7 +692,7 @@ namespace PushAndPullSwitching
                             for (var j = cstartup1.Count - 1; j >= 0; j--)
                             {
                                 Window csreposition = (Window)cstartup1[j];
-                                User32.SetWindowPos(csreposition.Handle, (IntPtr)(0), csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
+                                User32.SetWindowPos(csreposition.Handle, IntPtr.Zero, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
                             }
                         }
                     }
@@ -744,7 +744,7 @@ namespace PushAndPullSwitching
                     {
                         Window nwstack, csreposition;
                         csreposition = (Window)cstartup[0];
-                        User32.SetWindowPos(csreposition.Handle, (IntPtr)0, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
+                        User32.SetWindowPos(csreposition.Handle, IntPtr.Zero, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpNoActivate);
                         if (size > 1)
                         {
                             for (var j = 1; j < size; j++)
@@ -802,7 +802,7 @@ namespace PushAndPullSwitching
                     {
                         Window csreposition;
                         csreposition = (Window)cstartup[0];
-                        User32.SetWindowPos(csreposition.Handle, (IntPtr)0, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpDefault);
+                        User32.SetWindowPos(csreposition.Handle, IntPtr.Zero, csreposition.Left, csreposition.Top, csreposition.Width, csreposition.Height, SwpDefault);
                         if (size > 1)
                         {
                             for (var j = 1; j < size; j++)
